@@ -200,7 +200,7 @@ namespace S4Launcher
 			// pattern each time so a charset from the previously selected mod does not linger.
 			Binding nameBinding = BindingOperations.GetBinding(txtNickname, TextBox.TextProperty);
 			RegexValidation regexValidation = (RegexValidation)nameBinding.ValidationRules[0];
-			regexValidation.Pattern = @"^[a-z0-9A-Z\(\)&lt;&gt;{}\|_!\^]*$";
+			regexValidation.Pattern = @"^[a-z0-9A-Z\(\)<>{}\|_!\^]*$";
 
 			if (installDir != null)
 			{
@@ -224,6 +224,9 @@ namespace S4Launcher
 					btnToggleLowGPUMemWarn.IsChecked = !toggle.Value;
 				}
 
+				// Special Nickname Characters
+				btnToggleSpecialNicknameCharacters.IsChecked = swatIni["Engine.Engine"]["Language"] == "eng";
+
 				// Swat Name Binding
 				string swatGamePath = Path.Combine(sourcePath, swatIni["Engine.Engine"]["Language"] == "eng" ? "SwatGame.eng" : "SwatGame.int");
 				// Engine.Language "eng" selects SwatGame.eng; any other value selects
@@ -246,6 +249,7 @@ namespace S4Launcher
 				btnToggleAutoDownload.IsChecked = false;
 				btnToggleAntics.IsChecked = false;
 				btnToggleLowGPUMemWarn.IsChecked = false;
+				btnToggleSpecialNicknameCharacters.IsChecked = false;
 			}
 		}
 
@@ -273,6 +277,12 @@ namespace S4Launcher
 		private void BtnToggleAntics_Click(object sender, RoutedEventArgs e)
 		{
 			Tools.ToggleAntics((InstallDir)cmbInstallDir.SelectedItem);
+			UpdateToolStates();
+		}
+
+		private void BtnToggleSpecialNicknameCharacters_Click(object sender, RoutedEventArgs e)
+		{
+			Tools.ToggleSpecialNicknameCharacters((InstallDir)cmbInstallDir.SelectedItem);
 			UpdateToolStates();
 		}
 

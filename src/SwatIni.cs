@@ -174,7 +174,12 @@ namespace S4Launcher
                 }
             }
             if (eofComment != "")
-                textWriter.Write(eofComment.Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", Environment.NewLine));
+            {
+                // Each comment line holds its own newline, and the line before it ends here.
+                if (sections.Count > 0)
+                    textWriter.WriteLine();
+                textWriter.Write(eofComment[..^1].Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", Environment.NewLine));
+            }
         }
     }
 

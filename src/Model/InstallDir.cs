@@ -1,4 +1,3 @@
-using S4Launcher.Util;
 using System.IO;
 
 namespace S4Launcher.Model {

@@ -1,6 +1,8 @@
 using System.Windows;
 
 namespace S4Launcher.UI.Dialog {
+    using Window=System.Windows.Window;
+
     /// <summary>
     /// Interaction logic for AddServerDialog.xaml
     /// </summary>

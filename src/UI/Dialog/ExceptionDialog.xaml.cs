@@ -3,6 +3,8 @@ using System.Reflection;
 using System.Windows;
 
 namespace S4Launcher.UI.Dialog {
+    using Window=System.Windows.Window;
+
     /// <summary>
     /// Interaction logic for ExceptionDialog.xaml
     /// </summary>

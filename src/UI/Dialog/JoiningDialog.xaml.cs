@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using System.Windows;
 
 namespace S4Launcher.UI.Dialog {
+    using Window=System.Windows.Window;
+
     /// <summary>
     /// Interaction logic for JoiningDialog.xaml
     /// </summary>

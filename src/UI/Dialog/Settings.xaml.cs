@@ -4,13 +4,16 @@ using System;
 using System.IO;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Interop;
 using Forms=System.Windows.Forms;
 
 namespace S4Launcher.UI.Dialog {
+    using Window=System.Windows.Window;
+
     /// <summary>
     /// Interaction logic for SettingsDialog.xaml
     /// </summary>
-    public partial class SettingsDialog:Window {
+    public partial class SettingsDialog:Window,Forms.IWin32Window {
         /// <summary>
         /// SwatInstallPaths is edited in place through the binding, so Cancel needs this flag to
         /// reload and discard the edits.
@@ -21,6 +24,12 @@ namespace S4Launcher.UI.Dialog {
         public SettingsDialog() {
             InitializeComponent();
         }
+
+
+        /// <summary>
+        /// Lets the folder picker be owned by this dialog.
+        /// </summary>
+        IntPtr Forms.IWin32Window.Handle=>new WindowInteropHelper(this).Handle;
 
 
         private void BtnOk_Click(object sender,RoutedEventArgs e) {
