@@ -22,8 +22,9 @@ namespace S4Launcher
 
 		void AppUnhandledException(object sender, UnhandledExceptionEventArgs e)
 		{
-			// The dialog is owned by the main window only once it has finished initializing.
-			ExceptionDialog.ShowDialog(MainWindow.IsInitialized ? MainWindow : null, (Exception)e.ExceptionObject);
+			// Shown on the UI thread; the dialog is owned by the main window only once it exists and
+			// has finished initializing.
+			Dispatcher.Invoke(() => ExceptionDialog.ShowDialog(MainWindow?.IsInitialized == true ? MainWindow : null, (Exception)e.ExceptionObject));
 		}
 
 		/// <summary>
@@ -32,8 +33,12 @@ namespace S4Launcher
 		/// </summary>
 		private void Application_Startup(object sender, StartupEventArgs e)
 		{
-			// Preserve previous & Upgrade settings
-			Settings.Default.Upgrade();
+			// Preserve previous & Upgrade settings, once after each version change
+			if (Settings.Default.upgradeRequired)
+			{
+				Settings.Default.Upgrade();
+				Settings.Default.upgradeRequired = false;
+			}
 		}
 
 		private void Application_Exit(object sender, ExitEventArgs e)

@@ -260,34 +260,40 @@ namespace S4Launcher
 
 		private void BtnSStoPNG_Click(object sender, RoutedEventArgs e)
 		{
+			if (cmbInstallDir.SelectedItem == null) return;
 			Tools.ConvertScreenshots((InstallDir)cmbInstallDir.SelectedItem);
 		}
 
 		private void BtnInstallAMC_Click(object sender, RoutedEventArgs e)
 		{
+			if (cmbInstallDir.SelectedItem == null) return;
 			OpenURL($@"https://www.markmods.com/The_Mods/viewmod&modcatID=3&modID={(((InstallDir)cmbInstallDir.SelectedItem).tss ? 55 : 54)}/");
 		}
 
 		private void BtnToggleAutoDownload_Click(object sender, RoutedEventArgs e)
 		{
+			if (cmbInstallDir.SelectedItem == null) return;
 			Tools.ToggleAutoDownload((InstallDir)cmbInstallDir.SelectedItem);
 			UpdateToolStates();
 		}
 
 		private void BtnToggleAntics_Click(object sender, RoutedEventArgs e)
 		{
+			if (cmbInstallDir.SelectedItem == null) return;
 			Tools.ToggleAntics((InstallDir)cmbInstallDir.SelectedItem);
 			UpdateToolStates();
 		}
 
 		private void BtnToggleSpecialNicknameCharacters_Click(object sender, RoutedEventArgs e)
 		{
+			if (cmbInstallDir.SelectedItem == null) return;
 			Tools.ToggleSpecialNicknameCharacters((InstallDir)cmbInstallDir.SelectedItem);
 			UpdateToolStates();
 		}
 
 		private void BtnToggleLowGPUMemWarn_Click(object sender, RoutedEventArgs e)
 		{
+			if (cmbInstallDir.SelectedItem == null) return;
 			// State is re-read only when the toggle succeeded.
 			if (Tools.ToggleLowGPUMemWarn(((InstallDir)cmbInstallDir.SelectedItem).exe))
 			{

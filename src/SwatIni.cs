@@ -160,7 +160,7 @@ namespace S4Launcher
                 IniSection section = sections[i];
 
                 if (section.Comment != "")
-                    textWriter.Write(section.Comment.Replace("\r\n","\n").Replace("\r","\n").Replace("\n", Environment.NewLine));
+                    textWriter.Write(section.Comment.Replace("\r\n","\n").Replace("\r","\n").Replace("\n", textWriter.NewLine));
                 textWriter.Write("[" + section.Name + "]");
                 foreach (KeyValue kv in section)
                 {
@@ -168,7 +168,7 @@ namespace S4Launcher
                     {
                         textWriter.WriteLine();
                         if (kv.comments[valueIndex] != "")
-                            textWriter.Write(kv.comments[valueIndex].Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", Environment.NewLine));
+                            textWriter.Write(kv.comments[valueIndex].Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", textWriter.NewLine));
                         textWriter.Write(kv.Key + "=" + kv.values[valueIndex]);
                     }
                 }
@@ -178,7 +178,7 @@ namespace S4Launcher
                 // Each comment line holds its own newline, and the line before it ends here.
                 if (sections.Count > 0)
                     textWriter.WriteLine();
-                textWriter.Write(eofComment[..^1].Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", Environment.NewLine));
+                textWriter.Write(eofComment[..^1].Replace("\r\n", "\n").Replace("\r", "\n").Replace("\n", textWriter.NewLine));
             }
         }
     }
@@ -255,7 +255,11 @@ namespace S4Launcher
         public void Set(string key, string value)
         {
             var idxs = IndexOf(key);
-            if (idxs.Length == 1)
+            if (idxs.Length == 0)
+            {
+                Add(key, value);
+            }
+            else if (idxs.Length == 1)
             {
                 values[idxs[0]].values[0] = value;
             }

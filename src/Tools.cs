@@ -175,7 +175,7 @@ namespace S4Launcher
         {
             try
             {
-                using FileStream fileStream = new FileStream(exeFile, FileMode.Open, FileAccess.Read, FileShare.None, 4096, FileOptions.SequentialScan);
+                using FileStream fileStream = new FileStream(exeFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite, 4096, FileOptions.SequentialScan);
 
                 byte[] buffer = new byte[6];
                 Span<byte> bufferSpan = buffer.AsSpan();
@@ -240,6 +240,10 @@ namespace S4Launcher
             catch (Exception ex) when (ex is UnauthorizedAccessException || ex is SecurityException)
             {
                 HandleAccessError(ex);
+            }
+            catch (IOException)
+            {
+                // The exe is open elsewhere, e.g. while the game runs.
             }
             return false;
         }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Diagnostics;
 using System.IO;
 using System.Threading;
@@ -21,7 +22,7 @@ namespace S4Launcher
                 {
                     if (i + 1 < args.Length && !args[i + 1].StartsWith('-'))
                     {
-                        cl.Add(args[i].Substring(1), args[i + 1]);
+                        cl[args[i].Substring(1)] = args[i + 1];
                         i++;
                     }
                     else
@@ -82,14 +83,25 @@ namespace S4Launcher
                         {
                             var toUpdate = Path.GetTempPath() + exe;
                             var progress = new UpdateProgress(onlineVersion.File, toUpdate);
-                            progress.ShowDialog();
-                            Process.Start(new ProcessStartInfo
+                            if (progress.ShowDialog() != true)
                             {
-                                FileName = toUpdate,
-                                Arguments = "-update \"" + me + "\"",
-                                Verb = "RunAs", // Run as admin.
-                                UseShellExecute = true,
-                            });
+                                return;
+                            }
+                            try
+                            {
+                                Process.Start(new ProcessStartInfo
+                                {
+                                    FileName = toUpdate,
+                                    Arguments = "-update \"" + me + "\"",
+                                    Verb = "RunAs", // Run as admin.
+                                    UseShellExecute = true,
+                                });
+                            }
+                            catch (Win32Exception)
+                            {
+                                // The elevation prompt was declined; keep running this version.
+                                return;
+                            }
                             Application.Current.Shutdown();
                         }
                     }

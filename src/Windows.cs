@@ -1,3 +1,4 @@
+using System.ComponentModel;
 using System.Diagnostics;
 using System.Security.Principal;
 using System.Windows;
@@ -10,11 +11,19 @@ namespace S4Launcher
         {
             if (!IsAdmin())
             {
-                Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName)
+                try
                 {
-                    Verb = "runas",
-                    UseShellExecute = true
-                });
+                    Process.Start(new ProcessStartInfo(Process.GetCurrentProcess().MainModule.FileName)
+                    {
+                        Verb = "runas",
+                        UseShellExecute = true
+                    });
+                }
+                catch (Win32Exception)
+                {
+                    // The elevation prompt was declined; keep running without admin rights.
+                    return;
+                }
                 Application.Current.Shutdown();
             }
         }

@@ -19,7 +19,7 @@ namespace S4Launcher.Model {
         [JsonProperty("name_clean")]
         public string name_clean;
         /// <summary>
-        /// Must be present; Servers.Update reads status fields without a null check.
+        /// Null when the API reports no status; Servers.Update then lists the server without details.
         /// </summary>
         [JsonProperty("status")]
         public ServerStatus status;

@@ -6,7 +6,7 @@ namespace S4Launcher.Model {
     /// </summary>
     [JsonObject]
     public class S4SServers {
-        [JsonProperty("id")]
+        [JsonProperty("servers")]
         public S4SServer[] servers;
     }
 }

@@ -46,9 +46,8 @@ namespace S4Launcher.Model {
 
             MasterServer ms = new MasterServer();
             foreach (SWAT4Lib.MasterServerData.Server server in ms.Query()) {
-                // Add throws on a duplicate key, and this loop has no try/catch, so a master list
-                // repeating an endpoint aborts the whole update.
-                dict.Add($"{server.IP}:{server.Port}",
+                // A master list repeating an endpoint keeps its first entry.
+                dict.TryAdd($"{server.IP}:{server.Port}",
                     new Server(
                         server.IP,
                         server.Port,
@@ -64,8 +63,6 @@ namespace S4Launcher.Model {
             }
             using (WebClient wc = new WebClient()) {
                 try {
-                    // Any failure here other than WebException, such as malformed JSON, propagates
-                    // out of Update.
                     var s4sServers = JsonConvert.DeserializeObject<S4SServer[]>(wc.DownloadString("https://dev.swat4stats.com/api/servers/"));
                     foreach (var s4sServer in s4sServers) {
                         try {
@@ -75,21 +72,21 @@ namespace S4Launcher.Model {
                                     new Server(s4sServer.ip,
                                         s4sServer.port,
                                         s4sServer.hostname,
-                                        s4sServer.status.mapname,
-                                        s4sServer.status.gametype,
-                                        s4sServer.status.gamename,
-                                        s4sServer.status.gamever,
-                                        s4sServer.status.player_num,
-                                        s4sServer.status.player_max
+                                        s4sServer.status?.mapname,
+                                        s4sServer.status?.gametype,
+                                        s4sServer.status?.gamename,
+                                        s4sServer.status?.gamever,
+                                        s4sServer.status?.player_num ?? 0,
+                                        s4sServer.status?.player_max ?? 0
                                     )
                                 );
                             }
-                        } catch (ArgumentException ex) {
-                            // Don't add duplicates
+                        } catch (Exception ex) when (ex is ArgumentException || ex is FormatException) {
+                            // Don't add duplicates or entries without a valid address
                         }
                     }
-                } catch (WebException e) {
-                    // Unable to connect to s4s server api
+                } catch (Exception e) when (e is WebException || e is JsonException) {
+                    // Unable to connect to s4s server api, or its reply is malformed
                 }
             }
             using (WebClient wc = new WebClient()) {

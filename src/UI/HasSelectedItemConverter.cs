@@ -10,7 +10,7 @@ namespace S4Launcher.UI
         public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
         {
 #if DEBUG
-            MessageBox.Show(value.ToString() + "\n" + targetType.ToString() + "\n" + parameter.ToString() + "\n" + culture.ToString());
+            MessageBox.Show(value?.ToString() + "\n" + targetType.ToString() + "\n" + parameter?.ToString() + "\n" + culture.ToString());
 #endif
             return value is int index ? (index != -1) : (object)false;
         }
@@ -18,7 +18,7 @@ namespace S4Launcher.UI
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
 #if DEBUG
-            MessageBox.Show(value.ToString() + "\n" + targetType.ToString() + "\n" + parameter.ToString() + "\n" + culture.ToString());
+            MessageBox.Show(value?.ToString() + "\n" + targetType.ToString() + "\n" + parameter?.ToString() + "\n" + culture.ToString());
 #endif
             throw new NotSupportedException();
         }

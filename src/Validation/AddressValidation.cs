@@ -44,7 +44,7 @@ namespace S4Launcher.Validation
                     throw new FormatException("Internal error, address validation expected a string value, got " + value.GetType().Name);
                 }
             }
-            catch (FormatException ex)
+            catch (Exception ex) when (ex is FormatException || ex is OverflowException)
             {
                 return new ValidationResult(false, ex.Message);
             }

@@ -37,6 +37,16 @@ namespace S4Launcher.Tests {
         }
 
         [Fact]
+        public void AnEndpointRepeatedByTheMasterServerIsListedOnce() {
+            using var repeating=new MasterServerStub(0,new List<IDictionary<string,string>> {
+                QueryTests.Data("One","Fairfax Residence",3,16,false),QueryTests.Data("Again","Food Wall Restaurant",0,8,false)
+            });
+            MasterServer.Port=repeating.Port;
+
+            Assert.Equal("One",Assert.Single(new Servers()).Name);
+        }
+
+        [Fact]
         public void ServersIsEmptyWithoutAMasterServer() {
             MasterServer.Port=QueryTests.FreePort();
 

@@ -34,6 +34,19 @@ namespace S4Launcher.Tests {
             Assert.Equal(content,File.ReadAllBytes(exe));
         }
 
+        [Fact]
+        public void ExeOpenElsewhereIsReadButNotPatched() {
+            byte[] content=new byte[0x11000];
+            original.CopyTo(content,0x10B5F);
+            File.WriteAllBytes(exe,content);
+
+            using(new FileStream(exe,FileMode.Open,FileAccess.Read,FileShare.Read)) {
+                Assert.True(Tools.IsLowGPUMemWarn(exe));
+                Assert.False(Tools.ToggleLowGPUMemWarn(exe));
+            }
+            Assert.Equal(content,File.ReadAllBytes(exe));
+        }
+
         public void Dispose() {
             File.Delete(exe);
         }

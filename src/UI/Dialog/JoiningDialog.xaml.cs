@@ -66,9 +66,12 @@ namespace S4Launcher.UI.Dialog {
 				} catch {
                     // joinServer task cancelled
                 } finally {
-                    // Nulled so the Cancel and Closing handlers skip a disposed source.
-                    joinServerCancel.Dispose();
-                    joinServerCancel=null;
+                    // Disposed and nulled on the UI thread, so the Cancel and Closing handlers
+                    // never see a disposed source.
+                    Application.Current.Dispatcher.Invoke(() => {
+                        joinServerCancel.Dispose();
+                        joinServerCancel=null;
+                    });
                 }
             },joinServerCancel.Token);
         }

@@ -10,7 +10,7 @@ namespace S4Launcher.UI.Window
         {
             InitializeComponent();
             DataContext = this;
-            DragMove();
+            MouseLeftButtonDown += (sender, e) => DragMove();
 
             using (var wc = new WebClient())
             {
@@ -22,7 +22,12 @@ namespace S4Launcher.UI.Window
 
         private void WebClient_DownloadFileCompleted(object sender, AsyncCompletedEventArgs e)
         {
-            Close();
+            if (e.Error != null)
+            {
+                MessageBox.Show("Failed to download the update: " + e.Error.Message, "Update Failed", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
+            // Closes the window; true only when the whole file arrived.
+            DialogResult = e.Error == null && !e.Cancelled;
         }
 
         private void WebClient_DownloadProgressChanged(object sender, DownloadProgressChangedEventArgs e)
