@@ -200,6 +200,10 @@ namespace S4Launcher
             {
                 HandleAccessError(ex, "Failed to check status of Low Video Card Memory Warning, unable to read EXE file");
             }
+            catch (IOException)
+            {
+                // The exe is held elsewhere with no sharing; the status is unknown.
+            }
             return null;
         }
 

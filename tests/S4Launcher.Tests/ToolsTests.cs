@@ -44,6 +44,9 @@ namespace S4Launcher.Tests {
                 Assert.True(Tools.IsLowGPUMemWarn(exe));
                 Assert.False(Tools.ToggleLowGPUMemWarn(exe));
             }
+            using(new FileStream(exe,FileMode.Open,FileAccess.Read,FileShare.None)) {
+                Assert.Null(Tools.IsLowGPUMemWarn(exe));
+            }
             Assert.Equal(content,File.ReadAllBytes(exe));
         }
 
