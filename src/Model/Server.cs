@@ -36,7 +36,7 @@ namespace S4Launcher.Model {
         public Server(string ip, int port, string name, string map, string type, string mod, string ver, int players, int playersMax) {
             // The endpoint is discarded; building it makes an invalid ip throw here rather than
             // later.
-            var endpoint = new IPEndPoint(IPAddress.Parse(ip), port);
+            _ = new IPEndPoint(IPAddress.Parse(ip), port);
             this.ip = ip;
             this.port = port;
             this.rawName = name;
@@ -177,12 +177,12 @@ namespace S4Launcher.Model {
             }
             var newPing = Int32.Parse(query["Ping"]);
             if (ping != newPing) {
-                ping = Int32.Parse(query["Ping"]);
+                ping = newPing;
                 OnPropertyChanged(nameof(Ping));
             }
             var isPassworded = Convert.ToBoolean(query["Password"]);
             if (password != isPassworded) {
-                password = Convert.ToBoolean(query["Password"]);
+                password = isPassworded;
                 OnPropertyChanged(nameof(Passworded));
             }
         }
