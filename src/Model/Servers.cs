@@ -109,12 +109,12 @@ namespace S4Launcher.Model {
                                     // stay empty until a refresh fills them.
                                     dict.Add(key, new Server(endpoint.Address.ToString(), endpoint.Port));
                                 }
-                            } catch (ArgumentException ex) {
+                            } catch (ArgumentException) {
                                 // Don't add duplicates
                             }
                         }
                     }
-                } catch (WebException e) {
+                } catch (WebException) {
                     // Unable to connect to markmods server api
                 }
             }
@@ -151,14 +151,14 @@ namespace S4Launcher.Model {
         }
 
 
-        bool _notificationSupressed, _suppressNotification;
+        bool _notificationSuppressed, _suppressNotification;
         public bool SuppressNotification {
             get => _suppressNotification;
             set {
                 _suppressNotification = value;
-                if (!_suppressNotification && _notificationSupressed) {
+                if (!_suppressNotification && _notificationSuppressed) {
                     OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-                    _notificationSupressed = false;
+                    _notificationSuppressed = false;
                 }
             }
         }
@@ -167,7 +167,7 @@ namespace S4Launcher.Model {
         /// </summary>
         protected override void OnCollectionChanged(NotifyCollectionChangedEventArgs e) {
             if (SuppressNotification) {
-                _notificationSupressed = true;
+                _notificationSuppressed = true;
                 return;
             }
             base.OnCollectionChanged(e);
