@@ -17,7 +17,7 @@ namespace S4Launcher
 		{
 			// Registered in the constructor so exceptions from any thread reach the dialog,
 			// including those thrown while the main window is being built.
-			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(AppUnhandledException);
+			AppDomain.CurrentDomain.UnhandledException += AppUnhandledException;
 		}
 
 		void AppUnhandledException(object sender, UnhandledExceptionEventArgs e)

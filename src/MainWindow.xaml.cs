@@ -206,7 +206,7 @@ namespace S4Launcher
 			{
 				string sourcePath = Path.Combine(installDir.directory, "System");
 
-				string swatIniPath = Path.Combine(sourcePath, installDir.tss == true ? "Swat4X.ini" : "Swat4.ini");
+				string swatIniPath = Path.Combine(sourcePath, installDir.tss ? "Swat4X.ini" : "Swat4.ini");
 				SwatIniFile swatIni = new SwatIniFile(swatIniPath);
 
 				// Auto Map Download

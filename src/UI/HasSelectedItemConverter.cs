@@ -12,7 +12,7 @@ namespace S4Launcher.UI
 #if DEBUG
             MessageBox.Show(value?.ToString() + "\n" + targetType.ToString() + "\n" + parameter?.ToString() + "\n" + culture.ToString());
 #endif
-            return value is int index ? (index != -1) : (object)false;
+            return value is int index ? (index != -1) : false;
         }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)

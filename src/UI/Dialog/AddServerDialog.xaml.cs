@@ -24,7 +24,7 @@ namespace S4Launcher.UI.Dialog {
                 Address=address;
             }
             if(addressOnly && address!=null) {
-                base.Title="Edit IP";
+                Title="Edit IP";
             }
             // Set after Address so the one-time read of the TextBox binding sees the initial
             // value; Address raises no change notification.

@@ -34,7 +34,7 @@ namespace S4Launcher.UI.Dialog {
 
 
         private void BtnContinue_Click(object sender,RoutedEventArgs e) {
-            base.DialogResult=true;
+            DialogResult=true;
         }
 
 

@@ -87,7 +87,7 @@ namespace S4Launcher.UI.Dialog {
 
         private void LstSwatInstallPaths_SelectionChanged(object sender,SelectionChangedEventArgs e) {
             // SelectedIndex is -1 with no selection; all item actions follow that one flag.
-            bool selectionIsValid=ctxSwatInstallPathsEdit.IsEnabled=ctxSwatInstallPathsRemove.IsEnabled=lstSwatInstallPaths.SelectedIndex>(-1);
+            bool selectionIsValid=ctxSwatInstallPathsEdit.IsEnabled=ctxSwatInstallPathsRemove.IsEnabled=lstSwatInstallPaths.SelectedIndex>-1;
             btnSwatInstallPathsRemove.IsEnabled=selectionIsValid;
             btnSwatInstallPathsMoveDown.IsEnabled=selectionIsValid;
             btnSwatInstallPathsMoveUp.IsEnabled=selectionIsValid;
