@@ -339,7 +339,7 @@ namespace S4Launcher
 				if (address != null)
 				{
 					// The status query goes to the game port + 2, e.g. 10480 → 10482.
-					Dictionary<string, string> serverInfo = new SWAT4Lib.Query.Unreal(ip, port + 2, SWAT4Lib.Query.Unreal.Command.STATUS).Query();
+					Dictionary<string, string> serverInfo = new Unreal(ip, port + 2, Unreal.Command.STATUS).Query();
 					// check if the lobby is full
 					if (serverInfo != null && (int.TryParse(serverInfo["CurrentPlayers"], out int currentPlayers) && int.TryParse(serverInfo["MaxPlayers"], out int maxPlayers)))
 					{

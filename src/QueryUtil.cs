@@ -35,11 +35,11 @@ namespace S4Launcher
 				{
 					case QueryType.UNREAL:
 						// info
-						Dictionary<string, string> info = new SWAT4Lib.Query.Unreal(ip, queryPort + 1, SWAT4Lib.Query.Unreal.Command.STATUS).Query();
+						Dictionary<string, string> info = new Unreal(ip, queryPort + 1, Unreal.Command.STATUS).Query();
 						if (info != null)
 						{
 							// appends rules to the results, if applicable
-							Dictionary<string, string> rules = new SWAT4Lib.Query.Unreal(ip, queryPort + 1, SWAT4Lib.Query.Unreal.Command.RULES).Query();
+							Dictionary<string, string> rules = new Unreal(ip, queryPort + 1, Unreal.Command.RULES).Query();
 							// A failed rules query keeps the status result.
 							if (rules != null)
 							{
@@ -60,7 +60,7 @@ namespace S4Launcher
 						}
 						break;
 					case QueryType.GAMESPY1:
-						Dictionary<string, string> standard = new SWAT4Lib.Query.Gamespy1(ip, queryPort).Query();
+						Dictionary<string, string> standard = new Gamespy1(ip, queryPort).Query();
 						if (standard != null)
 						{
 							preferred = type;
@@ -68,7 +68,7 @@ namespace S4Launcher
 						}
 						break;
 					case QueryType.ADMIN_MOD1:
-						Dictionary<string, string> adminMod = new SWAT4Lib.Query.Gamespy1_AMv1(ip, queryPort).Query();
+						Dictionary<string, string> adminMod = new Gamespy1_AMv1(ip, queryPort).Query();
 						if (adminMod != null)
 						{
 							preferred = type;
@@ -76,7 +76,7 @@ namespace S4Launcher
 						}
 						break;
 					case QueryType.GAMESPY2:
-						Dictionary<string, string> spy2 = new SWAT4Lib.Query.Gamespy2(ip, queryPort).Query();
+						Dictionary<string, string> spy2 = new Gamespy2(ip, queryPort).Query();
 						if (spy2 != null)
 						{
 							preferred = type;
