@@ -42,10 +42,10 @@ namespace S4Launcher
             {
                 // This is the new copy of ourselves, we need to update our old half.
                 bool success = false;
-                var once = new Stopwatch();
-                once.Start();
+                var stopwatch = new Stopwatch();
+                stopwatch.Start();
                 // Try to copy ourselves over. We'll wait until the origin-half closes.
-                while (!success && once.ElapsedMilliseconds < 30 * 1000) // but if after 30 seconds, it still failed...
+                while (!success && stopwatch.ElapsedMilliseconds < 30 * 1000) // but if after 30 seconds, it still failed...
                 {
                     try
                     {
@@ -57,7 +57,7 @@ namespace S4Launcher
                         Thread.Sleep(500);
                     }
                 }
-                once.Stop();
+                stopwatch.Stop();
                 var title = Application.ResourceAssembly.ManifestModule.Assembly.GetName().Name;
                 if (success)
                 {

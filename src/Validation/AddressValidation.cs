@@ -22,8 +22,8 @@ namespace S4Launcher.Validation
                     }
                     for (var i = 0; i < 4; i++)
                     {
-                        var value2 = int.Parse(fragments[i]);
-                        if (value2 < 0 || value2 > 255)
+                        var octet = int.Parse(fragments[i]);
+                        if (octet < 0 || octet > 255)
                         {
                             throw new FormatException("An invalid IP address was specified.");
                         }
