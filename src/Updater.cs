@@ -58,7 +58,7 @@ namespace S4Launcher
                     }
                 }
                 stopwatch.Stop();
-                var title = Application.ResourceAssembly.ManifestModule.Assembly.GetName().Name;
+                var title = Application.ResourceAssembly.GetName().Name;
                 if (success)
                 {
                     MessageBox.Show(title + " will now restart.", "Update Complete", MessageBoxButton.OK, MessageBoxImage.Information);
@@ -75,7 +75,7 @@ namespace S4Launcher
                 var onlineVersion = Model.Update.GetLatestUpdate();
                 if (onlineVersion != null)
                 {
-                    var currentVersion = Application.ResourceAssembly.ManifestModule.Assembly.GetName().Version;
+                    var currentVersion = Application.ResourceAssembly.GetName().Version;
                     if (onlineVersion.Version > currentVersion)
                     {
                         var updateView = new Update(onlineVersion);

@@ -6,7 +6,7 @@ namespace S4Launcher.UI.Window
     {
         private readonly Model.Update.LatestUpdate latestUpdate;
         public string Changes => latestUpdate.Description;
-        public string CurrentVersion => Application.ResourceAssembly.ManifestModule.Assembly.GetName().Version.ToString();
+        public string CurrentVersion => Application.ResourceAssembly.GetName().Version.ToString();
         public string LatestVersion => latestUpdate.name;
 
         public Update(Model.Update.LatestUpdate latestUpdate)
