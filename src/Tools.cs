@@ -48,23 +48,21 @@ namespace S4Launcher
         {
             try
             {
+                var systemDir = Virtualize(installDir, "System");
+                var converted = 0;
+                foreach (string file in Directory.GetFiles(systemDir, "Shot*.bmp", SearchOption.TopDirectoryOnly))
                 {
-                    var systemDir = Virtualize(installDir, "System");
-                    var converted = 0;
-                    foreach (string file in Directory.GetFiles(systemDir, "Shot*.bmp", SearchOption.TopDirectoryOnly))
+                    var bmp = new PngBitmapEncoder();
+                    bmp.Frames.Add(BitmapFrame.Create(new Uri(file)));
+                    string newName = Path.Combine(Directory.GetParent(file).FullName, Path.GetFileNameWithoutExtension(file) + ".png");
+                    if (!File.Exists(newName))
                     {
-                        var bmp = new PngBitmapEncoder();
-                        bmp.Frames.Add(BitmapFrame.Create(new Uri(file)));
-                        string newName = Path.Combine(Directory.GetParent(file).FullName, Path.GetFileNameWithoutExtension(file) + ".png");
-                        if (!File.Exists(newName))
-                        {
-                            using Stream stream = new FileStream(newName, FileMode.CreateNew);
-                            bmp.Save(stream);
-                            converted++;
-                        }
+                        using Stream stream = new FileStream(newName, FileMode.CreateNew);
+                        bmp.Save(stream);
+                        converted++;
                     }
-                    MessageBox.Show(string.Format("Converted {0} screenshot{1} in {2}.", converted, converted == 1 ? "" : "s", systemDir));
                 }
+                MessageBox.Show(string.Format("Converted {0} screenshot{1} in {2}.", converted, converted == 1 ? "" : "s", systemDir));
             }
             catch (Exception ex) when (ex is UnauthorizedAccessException || ex is SecurityException)
             {
