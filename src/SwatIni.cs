@@ -21,7 +21,6 @@ namespace S4Launcher
             Path = file;
             using (var sr = new StreamReader(file, ENCODING))
             {
-                int lineNumber = 0;
                 IniSection section = null;
 
                 string lastNewline = null;
@@ -69,8 +68,6 @@ namespace S4Launcher
 
                     if (line == null)
                         break;
-
-                    lineNumber++;
 
                     if (line.Length == 0)
                     {

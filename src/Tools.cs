@@ -87,17 +87,16 @@ namespace S4Launcher
 
         internal static void ToggleAntics(InstallDir installDir)
         {
-            string f;
             try
             {
-                f = Virtualize(installDir, "System", "antics_v1.u");
-                if (File.Exists(f))
+                string file = Virtualize(installDir, "System", "antics_v1.u");
+                if (File.Exists(file))
                 {
-                    File.Delete(f);
+                    File.Delete(file);
                 }
                 else
                 {
-                    File.WriteAllBytes(f, Resources.antics_v1);
+                    File.WriteAllBytes(file, Resources.antics_v1);
                 }
             }
             catch (Exception ex) when (ex is UnauthorizedAccessException || ex is SecurityException)
